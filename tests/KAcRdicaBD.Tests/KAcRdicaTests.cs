@@ -1,0 +1,308 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using AppServer;
+using KAcRdicaBD;
+using Xunit;
+
+namespace KAcRdicaBD.Tests
+{
+    /// <summary>Keeps the Params that AS_GetRecords receives, so a test can see what crossed.</summary>
+    public class RecordingService : AppServerService
+    {
+        public static object[] LastParams;
+
+        public override object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
+        {
+            LastParams = Params;
+            return base.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params, ref OwnerData);
+        }
+    }
+
+    public class ServerFixture : IDisposable
+    {
+        public const string Station = "IWcfServicio";
+
+        public readonly string BaseAddress = NewBaseAddress();
+        readonly ServiceHost host;
+
+        public ServerFixture()
+        {
+            host = AppServerService.Host(typeof(RecordingService), BaseAddress, Station);
+        }
+
+        public static string NewBaseAddress()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "net.tcp://127.0.0.1:" + port + "/";
+        }
+
+        public static KAcRdica Connect(string baseAddress, string user)
+        {
+            KAcRdica server = new KAcRdica();
+            server.Set_Appserver(baseAddress, Station);
+            if (user != null)
+            {
+                object dataOut;
+                string error;
+                Assert.Equal(0, server.ProgramLogin(new object[] { user, "clave" }, out dataOut, out error));
+            }
+            return server;
+        }
+
+        public void Dispose()
+        {
+            host.Close();
+        }
+    }
+
+    public class KAcRdicaTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture fixture;
+
+        public KAcRdicaTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        KAcRdica Connect(string user = "ana")
+        {
+            return ServerFixture.Connect(fixture.BaseAddress, user);
+        }
+
+        [Fact]
+        public void ProgramLogin_ReturnsUserAndSession_OrErrorForEmptyUser()
+        {
+            using (KAcRdica server = Connect(null))
+            {
+                object dataOut;
+                string error;
+                Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+                object[] data = (object[])dataOut;
+                Assert.Equal("ana", data[0]);
+                Assert.False(string.IsNullOrEmpty((string)data[1]));
+                Assert.Equal("", error);
+
+                Assert.Equal(1, server.ProgramLogin(new object[] { "", "clave" }, out dataOut, out error));
+                Assert.Equal("Usuario requerido", error);
+            }
+        }
+
+        [Fact]
+        public void Generic_AfterAsignaEmpresa_ReturnsCountAndItems_DBNullAsEmptyString()
+        {
+            using (KAcRdica server = Connect())
+            {
+                server.AsignaEmpresa(new object[] { "EMP01" });
+                object dataOut;
+                Assert.Equal(2, server.Generic(new object[] { "a", 7 }, out dataOut));
+                Assert.Equal(new object[] { "ana", "EMP01", "a", 7 }, (object[])dataOut);
+
+                Assert.Equal(1, server.Generic(DBNull.Value, out dataOut));
+                Assert.Equal(new object[] { "ana", "EMP01", "" }, (object[])dataOut);
+            }
+        }
+
+        [Fact]
+        public void BuscarFechaServidor_IsServerTime()
+        {
+            using (KAcRdica server = Connect())
+            {
+                DateTime before = DateTime.Now.AddSeconds(-1);
+                DateTime date = server.BuscarFechaServidor();
+                Assert.InRange(date, before, DateTime.Now.AddSeconds(1));
+            }
+        }
+
+        [Fact]
+        public void ActualizarSalidas_HandsCodeToServer()
+        {
+            using (KAcRdica server = Connect())
+            {
+                string code = "PRG" + Guid.NewGuid().ToString("N");
+                server.ActualizarSalidas(code);
+                lock (AppServerService.Salidas)
+                    Assert.Contains(code, AppServerService.Salidas);
+            }
+        }
+
+        [Fact]
+        public void BuscarPathProgramaArreglo_ReturnsPathPerProgram()
+        {
+            using (KAcRdica server = Connect())
+            {
+                object dataOut;
+                server.BuscarPathProgramaArreglo(new object[] { "NOM01", "CON02" }, "-x", "ADM", "ana", out dataOut);
+                Assert.Equal(new object[] { "ADM/NOM01.exe -x", "ADM/CON02.exe -x" }, (object[])dataOut);
+            }
+        }
+
+        [Fact]
+        public void GenerarRMT_ReturnsServerCount()
+        {
+            using (KAcRdica server = Connect())
+                Assert.Equal(3, server.GenerarRMT(new object[] { "a", "b", "c" }));
+        }
+
+        [Fact]
+        public void EjecutarSQL_ReturnsCodeAndData_OrErrorForEmptyText()
+        {
+            using (KAcRdica server = Connect())
+            {
+                object dataOut;
+                string error;
+                Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+                Assert.Equal(new object[] { "ana", "SELECT 1" }, (object[])dataOut);
+                Assert.Equal("", error);
+
+                Assert.Equal(1, server.EjecutarSQL(new object[] { "" }, out dataOut, out error));
+                Assert.Equal("Sentencia vacia", error);
+            }
+        }
+
+        [Fact]
+        public void ApplyUpdatesAndGetRecords_WrapParamsAndClearThem()
+        {
+            using (KAcRdica server = Connect())
+            {
+                string provider = "Records" + Guid.NewGuid().ToString("N");
+                int errorCount;
+                object ownerData = null;
+                Assert.Equal(DBNull.Value, server.AS_ApplyUpdates(provider, "r1\nr2", 0, out errorCount, ref ownerData));
+                Assert.Equal(0, errorCount);
+
+                int recsOut;
+                object parameters = DBNull.Value;
+                Assert.Equal("r1\nr2", server.AS_GetRecords(provider, -1, out recsOut, 0, null, ref parameters, ref ownerData));
+                Assert.Equal(2, recsOut);
+                Assert.Equal("", parameters);
+                Assert.Equal(new object[] { "" }, RecordingService.LastParams);
+
+                parameters = 5;
+                Assert.Equal("r2", server.AS_GetRecords(provider, 1, out recsOut, 0, "2", ref parameters, ref ownerData));
+                Assert.Equal(1, recsOut);
+                Assert.Equal("", parameters);
+                Assert.Equal(new object[] { 5 }, RecordingService.LastParams);
+            }
+        }
+
+        [Fact]
+        public void OtherProviderCalls_ReachTheProvider()
+        {
+            using (KAcRdica server = Connect())
+            {
+                string provider = "Other" + Guid.NewGuid().ToString("N");
+                int errorCount;
+                object ownerData = null;
+                server.AS_ApplyUpdates(provider, "a1\nb2\na3", 0, out errorCount, ref ownerData);
+
+                Assert.Contains(provider, ((string)server.AS_GetProviderNames()).Split(';'));
+                Assert.Equal(3, server.AS_GetParams(provider, ref ownerData));
+                Assert.Equal("b2", server.AS_RowRequest(provider, 1, 0, ref ownerData));
+                Assert.Equal("x;1", server.AS_DataRequest(provider, new object[] { "x", 1 }));
+                Assert.Equal("", server.AS_DataRequest(provider, DBNull.Value));
+
+                object parameters = null;
+                server.AS_Execute(provider, "a", ref parameters, ref ownerData);
+                Assert.Equal(2, parameters);
+                Assert.Equal(1, server.AS_GetParams(provider, ref ownerData));
+            }
+        }
+
+        [Fact]
+        public void Dispose_ClosesChannel()
+        {
+            KAcRdica server = Connect();
+            server.Dispose();
+            Assert.Contains("Disposed", Assert.Throws<COMException>(() => server.BuscarFechaServidor()).Message);
+        }
+
+        [Fact]
+        public void ServiceFault_ReachesCallerAsComExceptionWithItsText()
+        {
+            using (KAcRdica server = Connect())
+            {
+                int recsOut;
+                object parameters = DBNull.Value;
+                object ownerData = null;
+                COMException ex = Assert.Throws<COMException>(() =>
+                    server.AS_GetRecords("NoExiste", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+                Assert.Equal("Proveedor desconocido: NoExiste", ex.Message);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each test hosts its own server, and closes and opens it again to drop the sessions. Under Mono
+    /// the next call on a dropped session throws TimeoutException, and the channel never faults.
+    /// </summary>
+    public class DroppedConnectionTests : IDisposable
+    {
+        const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        readonly string baseAddress = ServerFixture.NewBaseAddress();
+        ServiceHost host;
+
+        public DroppedConnectionTests()
+        {
+            host = AppServerService.Host(typeof(AppServerService), baseAddress, ServerFixture.Station);
+        }
+
+        void Restart()
+        {
+            host.Close();
+            host = AppServerService.Host(typeof(AppServerService), baseAddress, ServerFixture.Station);
+        }
+
+        public void Dispose()
+        {
+            host.Close();
+        }
+
+        [Fact]
+        public void GetRecordsAndEjecutarSQL_ReplayLoginAndRetry_GenericAndFecha_ReportInactivity()
+        {
+            using (KAcRdica server = ServerFixture.Connect(baseAddress, "ana"))
+            using (KAcRdica other = ServerFixture.Connect(baseAddress, "luis"))
+            {
+                string provider = "Drop" + Guid.NewGuid().ToString("N");
+                int errorCount, recsOut;
+                object ownerData = null, parameters = DBNull.Value;
+                server.AS_ApplyUpdates(provider, "r1", 0, out errorCount, ref ownerData);
+
+                Restart();
+                Assert.Equal("r1", server.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData));
+
+                Restart();
+                object dataOut;
+                string error;
+                Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+                Assert.Equal(new object[] { "ana", "SELECT 1" }, (object[])dataOut);
+
+                Restart();
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => server.Generic(new object[] { "a" }, out dataOut)).Message);
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => other.BuscarFechaServidor()).Message);
+            }
+        }
+
+        [Fact]
+        public void Reconnect_WithoutLogin_FailsWithLoginError()
+        {
+            using (KAcRdica server = ServerFixture.Connect(baseAddress, null))
+            {
+                server.AS_GetProviderNames();
+                Restart();
+                int recsOut;
+                object parameters = DBNull.Value, ownerData = null;
+                COMException ex = Assert.Throws<COMException>(() =>
+                    server.AS_GetRecords("Clientes", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+                Assert.Equal("Usuario requerido", ex.Message);
+            }
+        }
+    }
+}
