@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 using System.Threading;
 using KAcRdicaBD.ServiceReference;
@@ -22,11 +23,15 @@ namespace AppServer
 
         public static ServiceHost Host(Type serviceType, string baseAddress, string station)
         {
-            ServiceHost host = new ServiceHost(serviceType, new Uri(baseAddress));
-            if (new Uri(baseAddress).Scheme == Uri.UriSchemeNetTcp)
-                host.AddServiceEndpoint(typeof(IKAcRdicaWCF), new NetTcpBinding(SecurityMode.None), station);
+            Uri address = new Uri(baseAddress);
+            ServiceHost host = new ServiceHost(serviceType, address);
+            // The same choice as ServiceWrapper makes on the client's side.
+            Binding binding;
+            if (address.Scheme == Uri.UriSchemeNetTcp)
+                binding = new NetTcpBinding(SecurityMode.None);
             else
-                host.AddServiceEndpoint(typeof(IKAcRdicaWCF), new WSHttpBinding(SecurityMode.None, true), station);
+                binding = new WSHttpBinding(SecurityMode.None, true);
+            host.AddServiceEndpoint(typeof(IKAcRdicaWCF), binding, station);
             host.Open();
             return host;
         }
