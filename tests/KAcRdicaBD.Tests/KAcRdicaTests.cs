@@ -1,11 +1,17 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using AppServer;
 using KAcRdicaBD;
 using Xunit;
+
+// Mono's configuration and WCF are not safe for hosts opened at once: run the classes one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace KAcRdicaBD.Tests
 {
@@ -215,11 +221,22 @@ namespace KAcRdicaBD.Tests
         }
 
         [Fact]
-        public void Dispose_ClosesChannel()
+        public void Dispose_ClosesOpenChannel_AbortsFaultedOne()
         {
             KAcRdica server = Connect();
             server.Dispose();
             Assert.Contains("Disposed", Assert.Throws<COMException>(() => server.BuscarFechaServidor()).Message);
+
+            // Mono's channels never fault by themselves, so the test faults the one under the proxy.
+            server = Connect();
+            IClientChannel channel = (IClientChannel)typeof(KAcRdica).GetField("com", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server);
+            object proxy = RemotingServices.GetRealProxy(channel);
+            foreach (FieldInfo field in proxy.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.GetValue(proxy) is CommunicationObject)
+                    typeof(CommunicationObject).GetMethod("Fault", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(field.GetValue(proxy), null);
+            Assert.Equal(CommunicationState.Faulted, channel.State);
+            server.Dispose();
+            Assert.Equal(CommunicationState.Closed, channel.State);
         }
 
         [Fact]
