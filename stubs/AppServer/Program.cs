@@ -75,7 +75,7 @@ namespace AppServer
             }
         }
 
-        public object AS_DataRequest(string ProviderName, object[] Data)
+        public virtual object AS_DataRequest(string ProviderName, object[] Data)
         {
             lock (Providers)
                 Provider(ProviderName);

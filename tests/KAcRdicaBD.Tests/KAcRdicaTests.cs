@@ -15,10 +15,16 @@ using Xunit;
 
 namespace KAcRdicaBD.Tests
 {
-    /// <summary>Keeps the Params that AS_GetRecords receives, so a test can see what crossed.</summary>
+    /// <summary>Keeps the Params that AS_GetRecords and the Data that AS_DataRequest receive, so a test can see what crossed.</summary>
     public class RecordingService : AppServerService
     {
-        public static object[] LastParams;
+        public static object[] LastParams, LastData;
+
+        public override object AS_DataRequest(string ProviderName, object[] Data)
+        {
+            LastData = Data;
+            return base.AS_DataRequest(ProviderName, Data);
+        }
 
         public override object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
@@ -212,6 +218,7 @@ namespace KAcRdicaBD.Tests
                 Assert.Equal("b2", server.AS_RowRequest(provider, 1, 0, ref ownerData));
                 Assert.Equal("x;1", server.AS_DataRequest(provider, new object[] { "x", 1 }));
                 Assert.Equal("", server.AS_DataRequest(provider, DBNull.Value));
+                Assert.Equal(new object[] { "" }, RecordingService.LastData);
 
                 object parameters = null;
                 server.AS_Execute(provider, "a", ref parameters, ref ownerData);
