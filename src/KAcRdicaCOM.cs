@@ -65,10 +65,10 @@ namespace KAcRdicaBD
         {
             this.Set_Appserver(g_valueA, g_valueB);
             // This login goes through the public ProgramLogin, so it overwrites g_data_out and
-            // g_Txterror. Only a return of 1 counts as failure; any other code continues to the
-            // retry.
+            // g_Txterror. A return of 1, or a 0 with error text from a communication failure or
+            // timeout, counts as failure; any other code continues to the retry.
             int ret = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            if (ret==1)
+            if (ret==1 || (ret==0 && !String.IsNullOrEmpty(g_Txterror)))
             {
                 throw new COMException(g_Txterror);
             }
@@ -89,8 +89,10 @@ namespace KAcRdicaBD
          
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // This replaces the channel without closing the previous one. The address values are
-            // kept so that InicializaServer can rebuild the channel later.
+            // This aborts the previous channel and replaces it. The address values are kept so
+            // that InicializaServer can rebuild the channel later.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKAcRdicaWCF>(valueA, valueB).Channel;
             
         }
@@ -140,11 +142,8 @@ namespace KAcRdicaBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else return result;
+                // The server may have applied the Delta already, so a timeout is not retried.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -177,9 +176,8 @@ namespace KAcRdicaBD
             try
             {
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
-                // The client's Params is always cleared to an empty string after a successful
-                // call. Values returned in lParams are not passed back.
-                Params = "";
+                // Values the provider returns in lParams are passed back to the client.
+                Params = lParams;
 
                 return result;
             }
@@ -191,7 +189,7 @@ namespace KAcRdicaBD
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
-                Params = "";
+                Params = lParams;
 
                 return result;
 
@@ -201,7 +199,7 @@ namespace KAcRdicaBD
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
-                Params = "";
+                Params = lParams;
 
                 return result;
 
@@ -637,14 +635,8 @@ namespace KAcRdicaBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] lData_IN;
-
-                lData_IN = (object[])pDataIN;
-                object[] lResulObjSearch;
-                int lResult = com.EjecutarSQL(lData_IN, out lResulObjSearch, out pStError);
-                pDataOUT = lResulObjSearch;
-                return lResult;
+                // The server may have run the SQL already, so a timeout is not retried.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

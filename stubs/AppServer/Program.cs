@@ -51,7 +51,7 @@ namespace AppServer
             return rows;
         }
 
-        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        public virtual object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             string text = Delta is byte[] ? Encoding.UTF8.GetString((byte[])Delta) : (string)Delta;
             lock (Providers)
@@ -154,7 +154,7 @@ namespace AppServer
             company = pDataIN[0];
         }
 
-        public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        public virtual int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             string text = pDataIN == null ? null : pDataIN[0] as string;
             if (string.IsNullOrEmpty(text))

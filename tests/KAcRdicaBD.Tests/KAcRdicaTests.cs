@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using AppServer;
 using KAcRdicaBD;
 using Xunit;
@@ -15,10 +16,29 @@ using Xunit;
 
 namespace KAcRdicaBD.Tests
 {
-    /// <summary>Keeps the Params that AS_GetRecords and the Data that AS_DataRequest receive, so a test can see what crossed.</summary>
+    /// <summary>
+    /// Keeps the Params that AS_GetRecords and the Data that AS_DataRequest receive, so a test can see what crossed.
+    /// The "SLOW" statement and the "Slow" providers' updates answer two seconds after they have run.
+    /// </summary>
     public class RecordingService : AppServerService
     {
         public static object[] LastParams, LastData;
+
+        public override object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            if (ProviderName.StartsWith("Slow"))
+                Thread.Sleep(2000);
+            return result;
+        }
+
+        public override int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            int result = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            if ("SLOW".Equals(pDataIN[0]))
+                Thread.Sleep(2000);
+            return result;
+        }
 
         public override object AS_DataRequest(string ProviderName, object[] Data)
         {
@@ -178,7 +198,7 @@ namespace KAcRdicaBD.Tests
         }
 
         [Fact]
-        public void ApplyUpdatesAndGetRecords_WrapParamsAndClearThem()
+        public void ApplyUpdatesAndGetRecords_WrapParamsAndPassThemBack()
         {
             using (KAcRdica server = Connect())
             {
@@ -192,13 +212,13 @@ namespace KAcRdicaBD.Tests
                 object parameters = DBNull.Value;
                 Assert.Equal("r1\nr2", server.AS_GetRecords(provider, -1, out recsOut, 0, null, ref parameters, ref ownerData));
                 Assert.Equal(2, recsOut);
-                Assert.Equal("", parameters);
+                Assert.Equal(new object[] { "" }, parameters);
                 Assert.Equal(new object[] { "" }, RecordingService.LastParams);
 
                 parameters = 5;
                 Assert.Equal("r2", server.AS_GetRecords(provider, 1, out recsOut, 0, "2", ref parameters, ref ownerData));
                 Assert.Equal(1, recsOut);
-                Assert.Equal("", parameters);
+                Assert.Equal(new object[] { 5 }, parameters);
                 Assert.Equal(new object[] { 5 }, RecordingService.LastParams);
             }
         }
@@ -262,8 +282,8 @@ namespace KAcRdicaBD.Tests
     }
 
     /// <summary>
-    /// Each test hosts its own server, and closes and opens it again to drop the sessions. Under Mono
-    /// the next call on a dropped session throws TimeoutException, and the channel never faults.
+    /// Each test hosts its own server, and closes and opens it again to drop the sessions, or lets a call time
+    /// out. Under Mono the next call on a dropped session throws TimeoutException, and the channel never faults.
     /// </summary>
     public class DroppedConnectionTests : IDisposable
     {
@@ -274,7 +294,7 @@ namespace KAcRdicaBD.Tests
 
         public DroppedConnectionTests()
         {
-            host = AppServerService.Host(typeof(AppServerService), baseAddress, ServerFixture.Station);
+            host = AppServerService.Host(typeof(RecordingService), baseAddress, ServerFixture.Station);
         }
 
         void Restart()
@@ -289,7 +309,7 @@ namespace KAcRdicaBD.Tests
         }
 
         [Fact]
-        public void GetRecordsAndEjecutarSQL_ReplayLoginAndRetry_GenericAndFecha_ReportInactivity()
+        public void GetRecords_ReplaysLoginAndRetries_GenericAndFecha_ReportInactivity()
         {
             using (KAcRdica server = ServerFixture.Connect(baseAddress, "ana"))
             using (KAcRdica other = ServerFixture.Connect(baseAddress, "luis"))
@@ -304,14 +324,31 @@ namespace KAcRdicaBD.Tests
 
                 Restart();
                 object dataOut;
-                string error;
-                Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-                Assert.Equal(new object[] { "ana", "SELECT 1" }, (object[])dataOut);
-
-                Restart();
                 Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => server.Generic(new object[] { "a" }, out dataOut)).Message);
                 Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => other.BuscarFechaServidor()).Message);
             }
+        }
+
+        [Fact]
+        public void EjecutarSQLAndApplyUpdates_TimedOutAfterTheServerRan_ReportInactivity_WithoutRunningAgain()
+        {
+            string provider = "Slow" + Guid.NewGuid().ToString("N");
+            int errorCount, recsOut;
+            object ownerData = null, dataOut, parameters = DBNull.Value;
+            string error;
+            using (KAcRdica server = ConnectWithShortTimeout())
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => server.AS_ApplyUpdates(provider, "r1", 0, out errorCount, ref ownerData)).Message);
+            using (KAcRdica server = ConnectWithShortTimeout())
+                Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SLOW" }, out dataOut, out error)).Message);
+            using (KAcRdica server = ServerFixture.Connect(baseAddress, "ana"))
+                Assert.Equal("r1", server.AS_GetRecords(provider, -1, out recsOut, 0, "", ref parameters, ref ownerData));
+        }
+
+        KAcRdica ConnectWithShortTimeout()
+        {
+            KAcRdica server = ServerFixture.Connect(baseAddress, "ana");
+            ((IContextChannel)typeof(KAcRdica).GetField("com", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+            return server;
         }
 
         [Fact]
