@@ -87,6 +87,12 @@ namespace KAcRdicaBD.Tests
             return server;
         }
 
+        /// <summary>The channel that the KAcRdica holds in its private field.</summary>
+        public static IClientChannel Channel(KAcRdica server)
+        {
+            return (IClientChannel)typeof(KAcRdica).GetField("com", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server);
+        }
+
         public void Dispose()
         {
             host.Close();
@@ -256,7 +262,7 @@ namespace KAcRdicaBD.Tests
 
             // Mono's channels never fault by themselves, so the test faults the one under the proxy.
             server = Connect();
-            IClientChannel channel = (IClientChannel)typeof(KAcRdica).GetField("com", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server);
+            IClientChannel channel = ServerFixture.Channel(server);
             object proxy = RemotingServices.GetRealProxy(channel);
             foreach (FieldInfo field in proxy.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (field.GetValue(proxy) is CommunicationObject)
@@ -347,7 +353,7 @@ namespace KAcRdicaBD.Tests
         KAcRdica ConnectWithShortTimeout()
         {
             KAcRdica server = ServerFixture.Connect(baseAddress, "ana");
-            ((IContextChannel)typeof(KAcRdica).GetField("com", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+            ServerFixture.Channel(server).OperationTimeout = TimeSpan.FromMilliseconds(500);
             return server;
         }
 
