@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
 using KAcRdicaBD.ServiceReference;
 using KactusDiscovery;
 namespace KAcRdicaBD
@@ -125,7 +124,7 @@ namespace KAcRdicaBD
                 // instead of reaching the client as an error.
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
 
                 // Reconnects by replaying the stored address and the last login payload. If
@@ -185,7 +184,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
@@ -195,7 +194,7 @@ namespace KAcRdicaBD
 
 
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lParams, ref OwnerData);
@@ -241,7 +240,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, lParams);
@@ -273,7 +272,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -300,7 +299,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -327,7 +326,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -620,7 +619,7 @@ namespace KAcRdicaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException  ex)
+            catch (CommunicationException)
             {
                 // The reconnect-and-retry re-casts pDataIN, because the locals in the try block
                 // are not in scope here. The retry runs the SQL a second time without any guard.
