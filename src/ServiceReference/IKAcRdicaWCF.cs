@@ -2,7 +2,7 @@ namespace KAcRdicaBD.ServiceReference {
     using System;
     using System.ServiceModel;
 
-    #region Service contetract Interface
+    #region Service contract Interface
 
     [System.ServiceModel.ServiceContractAttribute(Namespace = "http://kactus", ConfigurationName = "ServiceReference.IKAcRdicaWCF", SessionMode = SessionMode.Required)]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
