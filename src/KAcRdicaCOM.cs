@@ -163,7 +163,7 @@ namespace KAcRdicaBD
 
             object[] lParams;
 
-            if ((Params is object[]) && (!(Params is DBNull)))
+            if (Params is object[])
                 lParams = (object[])Params;
             else
             {
@@ -433,7 +433,7 @@ namespace KAcRdicaBD
             try
             {
                 object[] lResulObjSearch;
-                int lResulConn = com.Generic((object[])lData_IN, out lResulObjSearch);
+                int lResulConn = com.Generic(lData_IN, out lResulObjSearch);
                 pDataOUT = lResulObjSearch;
 
                 return lResulConn;
@@ -463,9 +463,7 @@ namespace KAcRdicaBD
         {
             try
             {
-                DateTime lResulConn = com.BuscarFechaServidor();
-
-                return lResulConn;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException ex)
@@ -549,10 +547,8 @@ namespace KAcRdicaBD
 
 
                 lData_IN = (object[])pDataIN;
-                int lResulObjSearch;
 
-                lResulObjSearch = com.GenerarRMT(lData_IN);
-                return lResulObjSearch;
+                return com.GenerarRMT(lData_IN);
 
             }
             catch (FaultException ex)
