@@ -57,12 +57,12 @@ namespace KAcRdicaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_base_address;
+        private string g_station;
 
         void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_base_address, g_station);
             // This login goes through the public ProgramLogin, so it overwrites g_data_out and
             // g_Txterror. A return of 1, or a 0 with error text from a communication failure or
             // timeout, counts as failure; any other code continues to the retry.
@@ -86,8 +86,8 @@ namespace KAcRdicaBD
         public void Set_Appserver(String valueA, string valueB)
         {
          
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_base_address = valueA;
+            this.g_station = valueB;
             // This aborts the previous channel and replaces it. The address values are kept so
             // that InicializaServer can rebuild the channel later.
             if (com != null)

@@ -12,9 +12,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(String valueA, string valueB)
+        public ServiceWrapper(String baseAddress, string station)
         {
-            Uri address = new Uri(new Uri(valueA), valueB);
+            Uri address = new Uri(new Uri(baseAddress), station);
             Binding binding;
             if (address.Scheme == Uri.UriSchemeNetTcp)
                 binding = new NetTcpBinding(SecurityMode.None);
